@@ -3,7 +3,6 @@ using System;
 using CaldeLor.Lib.Base;
 using CaldeLor.Lib.Interfaces;
 using CaldeLor.Vdat.Base;
-using CaldeLor.Lib.Entity;
 
 namespace CaldeLor.Vdat.TGui;
 
