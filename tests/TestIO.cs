@@ -72,5 +72,15 @@ public abstract class VdatTestBasis : IDisposable
         await Gui.EingabeVonFestpunktenAsync();
     }
 
+    /// <summary>
+    /// Dazu N1 (1050/1990) aus der Kleinpunktberechnung auf 1-12 (Menüpunkt kb).
+    /// </summary>
+    protected async Task FestpunkteUndN1Async(string name = "p")
+    {
+        await FestpunkteAsync(name);
+        IO.Antworte("", "1", "", "12", "100", "N1", "50", "10", "");
+        await Gui.KleinpunktberechnungAsync();
+    }
+
     public void Dispose() => Directory.Delete(Wurzel, true);
 }

@@ -22,6 +22,7 @@ public class FlaechenberechnungAktion(Projekt projekt) : BerechnungsAktion(proje
 	public override void Init() {
 		base.Init();
 		AnzahlTeilflaechen = 0;
+		Gesamtflaeche = GesamtflaecheNatur = Null;
 	}
 
 	/// <summary>
@@ -115,8 +116,6 @@ public class FlaechenberechnungAktion(Projekt projekt) : BerechnungsAktion(proje
 		AnzahlTeilflaechen++;
 		Rechner rechner = Projekt.Rechner;
 		AccuracyValue flaeche = rechner.FBFlaeche;
-		// Gesamtflaeche and GesamtflaecheNatur are not reset in Init, so totals carry over between
-		// runs.
 		Gesamtflaeche += flaeche;
 		string s = "Fläche: " + flaeche.ToString(rechner.Laengengenauigkeit, Spb);
 		if (rechner.FBZuReduzieren) {

@@ -669,6 +669,7 @@ namespace CaldeLor.Vdat.Base
                     aktion.AddFolgepunkt(aktion.Startpunkt);
                     aktion.AddInhalt(aktion.Startpunkt.Nummer);
                     aktion.BerechneParameter(aktion.Startpunkt);
+                    aktion.ProtokolliereTeilflaeche();
                 }
                 aktion.ProtokolliereFlaechensumme();
             }
