@@ -42,4 +42,152 @@ public class JobTests : VdatTestBasis
         Assert.Contains("Automatischer Flächenschluss.", IO.Ausgabe.ToString());
         Assert.Contains("Fläche:   500.00 DF     4.62", Datei(".lst"));
     }
+
+    [Fact]
+    public async Task Geradenschnitt()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "", "12", null, "", "", "", "N1", "", "1", null, "", "", "", "_s");
+        await Gui.GeradenschnittAsync();
+
+        Assert.Contains("_s     1000.000     2000.000", Datei(".lst"));
+    }
+
+    [Fact]
+    public async Task UmformungAufMessungslinie()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "", "12", null, "N1", "");
+        await Gui.UmformungAufMessungslinieAsync();
+
+        Assert.Matches(@"10\.00 +50\.00 +N1", Datei(".lst"));
+    }
+
+    [Fact]
+    public async Task Koordinatentransformation()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "12", "12", "1", "", null, "N1", "_k", "");
+        await Gui.KoordinatentransformationAsync();
+
+        var lst = Datei(".lst");
+        Assert.Contains("Verdrehung 200.0000", lst);
+        Assert.Contains("_k     1050.000     2010.000", lst);
+    }
+
+    [Fact]
+    public async Task Polaraufnahme()
+    {
+        await FestpunkteAsync();
+        IO.Antworte("", "1", "12", "0", "", "", "_p", "100", "50", "", "");
+        await Gui.PolaraufnahmeAsync();
+
+        Assert.Contains("_p     1000.000     1950.000", Datei(".lst"));
+    }
+
+    [Fact]
+    public async Task Polarabsteckung()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "12", "0", "", "", "N1", "");
+        await Gui.PolarabsteckungAsync();
+
+        var lst = Datei(".lst");
+        Assert.Contains("12.5666", lst);
+        Assert.Contains("50.990", lst);
+        Assert.Contains("112.5666", lst);
+    }
+
+    [Fact]
+    public async Task Bogenschlag()
+    {
+        await FestpunkteAsync();
+        IO.Antworte("", "1", "", "12", null, "_b", "70.7107", "70.7107", "Ja", "");
+        await Gui.BogenschlagAsync();
+
+        Assert.Contains("_b     1050.000     1950.000", Datei(".lst"));
+    }
+
+    [Fact]
+    public async Task SchnittKreisGerade()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "", "12", null, "N1", "20", "_k1", "_k2");
+        await Gui.SchnittKreisGeradeAsync();
+
+        var lst = Datei(".lst");
+        Assert.Contains("_k1     1032.679     2000.000", lst);
+        Assert.Contains("_k2     1067.321     2000.000", lst);
+    }
+
+    [Fact]
+    public async Task Polygonzug()
+    {
+        await FestpunkteAsync();
+        IO.Antworte("", "12", "1", "_t1", "300", "100", "_t2", "300", "100", "12", "300", "100", "4", "1", "300", "");
+        await Gui.PolygonzugAsync();
+
+        var lst = Datei(".lst");
+        Assert.Contains("_t1     1000.000     2100.000", lst);
+        Assert.Contains("_t2     1100.000     2100.000", lst);
+        Assert.Matches(@"W +0\.0000 .* L +0\.000 .* Q +0\.000 ", lst);
+        Assert.Equal(2, Gui.CurrentProjekt.PunkteCount);
+    }
+
+    [Fact]
+    public async Task FreieStationierung()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "250", "70.7107", "", "12", "150", "70.7107", "", "", null, "_s",
+            "_f", "0", "10", "", "N1", "", "");
+        await Gui.FreieStationierungAsync();
+
+        var lst = Datei(".lst");
+        Assert.Contains("_s     1050.000     2050.000", lst);
+        Assert.Contains("_f     1050.000     2060.000", lst);
+        Assert.Contains("200.0000", lst);
+        Assert.Contains("60.000", lst);
+    }
+
+    [Fact]
+    public async Task Rueckwaertsschnitt()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "1", "250", "12", "150", "N1", "200", "_r");
+        await Gui.RueckwaertsschnittAsync();
+
+        Assert.Contains("_r     1050.000     2050.000", Datei(".lst"));
+    }
+
+    [Fact]
+    public async Task Vorwaertsschnitt()
+    {
+        await FestpunkteAsync();
+        IO.Antworte("", "1", "12", "0", "12", "1", "0", "_v", "50", "350", "");
+        await Gui.VorwaertsschnittAsync();
+
+        Assert.Contains("_v     1050.000     1950.000", Datei(".lst"));
+    }
+}
+
+public class EinstellungenJobTests : VdatTestBasis
+{
+    [Fact]
+    public async Task EinstellungenEditieren_FormelD()
+    {
+        IO.Antworte("D", "0.5 + 0.001 * s", "Fehlergrenze");
+        await Gui.EinstellungenEditierenAsync();
+        await FestpunkteUndN1Async();
+        Assert.Contains("D     0.60", Datei(".lst"));
+        Assert.Contains("D = 0.5 + 0.001 * s", File.ReadAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg")));
+
+        // Leerer Wert löscht die Einstellung: danach gilt wieder die Vorgabe von D.
+        IO.Antworte("D", "", "Ja");
+        await Gui.EinstellungenEditierenAsync();
+        Gui.EinstellungenAnzeigen();
+        IO.Antworte("", "1", "", "12", "100", "");
+        await Gui.KleinpunktberechnungAsync();
+        Assert.Contains("D     0.16", Datei(".lst"));
+        Assert.DoesNotContain("D =", File.ReadAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg")));
+    }
 }

@@ -336,6 +336,10 @@ namespace CaldeLor.Vdat.Base
 		public static async Task CompilePreferencesAsync(PreferenceManager preferenceManager)
 		{
 			_CompileStatus = CompileStatus.NotAvailNoNeedFailed;
+			/// Vorgaben zuerst, damit aus den Einstellungen gelöschte Funktionen nicht weiter gelten.
+			RF_UTMDelegate = RF_UTM; RF_GKDelegate = RF_GK; RFDelegate = RFDefault;
+			DDelegate = DDefault; DFDelegate = DFDefault; FWDelegate = FWDefault; FLDelegate = FLDefault; FQDelegate = FQDefault;
+			M0_UTMDelegate = M0_UTM; M0_GKDelegate = M0_GK; M0Delegate = M0Default;
 			try
 			{
 				var src = GetPreferenceFunctionSource(preferenceManager);
