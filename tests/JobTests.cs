@@ -1,3 +1,4 @@
+using CaldeLor.Vdat.Base;
 using Xunit;
 
 namespace CaldeLor.Vdat.Tests;
@@ -167,6 +168,135 @@ public class JobTests : VdatTestBasis
         await Gui.VorwaertsschnittAsync();
 
         Assert.Contains("_v     1050.000     1950.000", Datei(".lst"));
+    }
+
+    [Fact]
+    public async Task Neustart()
+    {
+        await FestpunkteUndN1Async();
+        File.Delete(Projektpfad() + ".csv");
+        IO.Antworte([null]);
+        await Gui.NeuStartProjectAsync(false, true);
+
+        Assert.Contains("Soll das Projekt neu aufgesetzt werden? Ja", IO.Ausgabe.ToString());
+        Assert.Contains("N1     1050.000     1990.000", Datei(".lst"));
+        Gui.CloseProject();
+        Assert.Contains("N1;1050;1990;2", Datei(".csv"));
+    }
+
+    [Fact]
+    public async Task AnzeigenFreierUndEinzelnerPunkte()
+    {
+        await FestpunkteAsync();
+        Gui.AnzeigeFreiePunkte();
+        IO.Antworte("12", "99", "");
+        await Gui.AnzeigenEinzelnerPunkteAsync();
+
+        var ausgabe = IO.Ausgabe.ToString();
+        Assert.Contains("1 Punkt(e) frei", ausgabe);
+        Assert.Contains("Punkt? 12\n             12     1100.000     2000.000", ausgabe.ReplaceLineEndings("\n"));
+        Assert.Contains("Punkt 99 nicht gefunden", ausgabe);
+    }
+
+    [Fact]
+    public async Task LoeschenUndUmnummerieren_Probierversion()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("", "N1", "Ja", "Nein");
+        await Gui.LoeschenVonPunktenAsync();
+        IO.Antworte("", "12", "13");
+        await Gui.UmnummerierenVonPunktenAsync();
+
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(IO.Ausgabe.ToString(), "Diese Funktion erfordert eine Lizenz.").Count);
+        Assert.Equal(3, Gui.CurrentProjekt.PunkteCount);
+        Assert.True(Gui.CurrentProjekt.PunkteCount == 3 && !Datei(".lst").Contains("gelöscht") && !Datei(".lst").Contains("umnummeriert"));
+    }
+
+    [Fact]
+    public async Task Koordinatenverzeichnis()
+    {
+        await FestpunkteUndN1Async();
+        IO.Antworte("");
+        await Gui.KoordinatenverzeichnisAsync();
+
+        var lst = Datei(".lst");
+        Assert.Contains("    Punktnummer       Rechts         Hoch      Nr.", lst);
+        Assert.Contains("              1     1000.000     2000.000        1", lst);
+        Assert.Contains("             N1     1050.000     1990.000        2", lst);
+    }
+
+    [Fact]
+    public async Task Aktionsdatei_SchreibenNeustartLesen()
+    {
+        await FestpunkteAsync();
+        var vdat = await Gui.ReadAktionenAsync();
+        // Neustart erkennt die ersetzte Datei an ihrer späteren Schreibzeit.
+        await Task.Delay(50);
+        await Gui.WriteAktionenAsync(vdat + "\n@Kleinpunktberechnung\n1\n12 100\nN1 50 10\n");
+        await Gui.NeuStartProjectAsync(false, false);
+
+        Assert.Contains("@Kleinpunktberechnung", await Gui.ReadAktionenAsync());
+        Assert.Contains("N1     1050.000     1990.000", await Gui.ReadLstAsync());
+    }
+
+    [Fact]
+    public async Task Kommandozeile_Neustart()
+    {
+        await FestpunkteUndN1Async();
+        Gui.CloseProject();
+        File.Delete(Projektpfad() + ".lst");
+        File.Delete(Projektpfad() + ".csv");
+
+        // Wie VdatMain mit einem Projektpfad: öffnen, neu starten, schließen.
+        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        Gui.OpenProject(Projektpfad());
+        await Gui.NeuStartProjectAsync(false, false);
+        Gui.CloseProject();
+
+        Assert.Contains("N1     1050.000     1990.000", Datei(".lst"));
+        Assert.Contains("N1;1050;1990;2", Datei(".csv"));
+    }
+}
+
+public class HauptmenueJobTests : VdatTestBasis
+{
+    [Fact]
+    public async Task ProjektOeffnen_LaedtPunkteUndMerktProjekt()
+    {
+        await FestpunkteAsync();
+        Gui.CloseProject();
+        Gui.Quit();
+
+        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        Assert.Equal(Projektpfad(), Gui.LastProjectPath);
+        Assert.True(Gui.OpenProject(Gui.LastProjectPath));
+        Assert.Equal(2, Gui.CurrentProjekt.PunkteCount);
+        Assert.Contains($"Das Projekt '{Projektpfad()}' wurde geöffnet.", IO.Ausgabe.ToString());
+    }
+
+    [Fact]
+    public async Task ProjektLoeschen()
+    {
+        await FestpunkteAsync("a");
+        Gui.CloseProject();
+        await FestpunkteAsync("b");
+        IO.Antworte("Ja", "Ja");
+        await Gui.DeleteProjectAsync(Projektpfad("b"));
+        await Gui.DeleteProjectAsync(Projektpfad("a"));
+
+        Assert.Contains($"Das geöffnete Projekt {Projektpfad("b")} kann nicht gelöscht werden.", IO.Ausgabe.ToString());
+        Assert.True(File.Exists(Projektpfad("b") + ".lst"));
+        Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(Projektpfad())!, "a.*"));
+    }
+
+    [Fact]
+    public void EinstellungenAnzeigen()
+    {
+        File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "# Seitenlänge\n# im Protokoll\nLstZeilenProSeite = 60\n");
+        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        Gui.EinstellungenAnzeigen();
+
+        Assert.Contains("# Seitenlänge\n# im Protokoll\nLstZeilenProSeite = 60\n\nUmgebungsvariablen:\nVDAT.cfg=\nVDAT.lic=", IO.Ausgabe.ToString().ReplaceLineEndings("\n"));
     }
 }
 

@@ -56,6 +56,9 @@ public abstract class VdatTestBasis : IDisposable
     {
         Directory.CreateDirectory(Path.Combine(Wurzel, "VDAT"));
         Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        // Formeln und die Fußzeile eines früheren Tests gelten hier nicht.
+        RechnerFunktionen.CompilePreferencesAsync(Gui.PreferenceManager).Wait();
+        DefaultAktion.Reset();
     }
 
     protected string Projektpfad(string name = "p") => Path.Combine(Wurzel, "VDAT", "Projekte", name);
