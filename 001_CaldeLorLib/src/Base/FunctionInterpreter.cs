@@ -46,7 +46,7 @@ public class FunctionInterpreter(string function)
         Form_scan();
         Form_expression(ref args);
         // Leftover tokens after a complete expression, such as an extra ')', are rejected.
-        if (Form_scan() != null)
+        if (_CurrentToken != null)
         {
             throw new MsgException("Unzulässiges Zeichen.");
         }
