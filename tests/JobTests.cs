@@ -305,11 +305,15 @@ public class EinstellungenJobTests : VdatTestBasis
     [Fact]
     public async Task EinstellungenEditieren_FormelD()
     {
+        await FestpunkteAsync();
         IO.Antworte("D", "0.5 + 0.001 * s", "Fehlergrenze");
         await Gui.EinstellungenEditierenAsync();
-        await FestpunkteUndN1Async();
+        // Wie im Menü: erst das Anzeigen speichert und übersetzt die geänderten Einstellungen.
+        Gui.EinstellungenAnzeigen();
+        IO.Antworte("", "1", "", "12", "100", "");
+        await Gui.KleinpunktberechnungAsync();
         Assert.Contains("D     0.60", Datei(".lst"));
-        Assert.Contains("D = 0.5 + 0.001 * s", File.ReadAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg")));
+        Assert.Contains("# Fehlergrenze\nD = 0.5 + 0.001 * s", File.ReadAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg")).ReplaceLineEndings("\n"));
 
         // Leerer Wert löscht die Einstellung: danach gilt wieder die Vorgabe von D.
         IO.Antworte("D", "", "Ja");
@@ -319,5 +323,19 @@ public class EinstellungenJobTests : VdatTestBasis
         await Gui.KleinpunktberechnungAsync();
         Assert.Contains("D     0.16", Datei(".lst"));
         Assert.DoesNotContain("D =", File.ReadAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg")));
+    }
+
+    [Fact]
+    public async Task Formel_SyntaxfehlerWirdGemeldet()
+    {
+        File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "D = 0.5 +* s\n");
+        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        await FestpunkteAsync();
+        IO.Antworte("", "1", "", "12", "100", "Nein");
+        await Gui.KleinpunktberechnungAsync();
+
+        var ausgabe = IO.Ausgabe.ToString();
+        Assert.Contains("'=> 0.5 +* s;'", ausgabe);
+        Assert.Contains("Fehler in Formel D: Unzulässiges Zeichen.", ausgabe);
     }
 }
