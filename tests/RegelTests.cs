@@ -130,9 +130,11 @@ public class RegelTests : VdatTestBasis
     }
 
     [Fact]
-    public async Task Fehlerwege_FehlenderEndpunktUndStreckeNull()
+    public async Task Fehlerwege_UngueltigeZahlFehlenderEndpunktUndStreckeNull()
     {
         await FestpunkteAsync();
+        IO.Antworte("", "_u", "abc", "1", "2", "");
+        await Gui.EingabeVonFestpunktenAsync();
         IO.Antworte("", "");
         await Gui.KleinpunktberechnungAsync();
         IO.Antworte("", "1", "", "", "Nein");
@@ -142,6 +144,7 @@ public class RegelTests : VdatTestBasis
         Gui.CloseProject();
 
         var ausgabe = IO.Ausgabe.ToString().ReplaceLineEndings("\n");
+        Assert.Contains("Rechts? abc\nUngültige Eingabe!\nRechts? 1\nHoch? 2\n", ausgabe);
         Assert.Contains("Es ist ein Fehler aufgetreten:\nEndpunkt erforderlich\n", ausgabe);
         Assert.Contains("Es ist ein Fehler aufgetreten:\nStrecke = 0!\n", ausgabe);
         Assert.DoesNotContain("@Kleinpunktberechnung", Datei(".vdat"));

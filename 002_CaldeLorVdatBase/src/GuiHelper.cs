@@ -393,10 +393,10 @@ namespace CaldeLor.Vdat.Base
                     avPunkt = new AccuracyValue(inputPunkt);
                     break;
                 }
-                catch (FormatException)
+                catch (MsgException)
                 {
-                    // A FormatException only repeats the prompt. Other exceptions propagate to the
-                    // caller.
+                    // AccuracyValue reports an unreadable number as MsgException, which only
+                    // repeats the prompt. Other exceptions propagate to the caller.
                     ILibIO.ShowMessage("Ungültige Eingabe!");
                 }
             }
