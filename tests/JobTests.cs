@@ -209,7 +209,8 @@ public class JobTests : VdatTestBasis
 
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(IO.Ausgabe.ToString(), "Diese Funktion erfordert eine Lizenz.").Count);
         Assert.Equal(3, Gui.CurrentProjekt.PunkteCount);
-        Assert.True(Gui.CurrentProjekt.PunkteCount == 3 && !Datei(".lst").Contains("gelöscht") && !Datei(".lst").Contains("umnummeriert"));
+        Assert.DoesNotContain("gelöscht", Datei(".lst"));
+        Assert.DoesNotContain("umnummeriert", Datei(".lst"));
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Text;
 using CaldeLor.Lib.Interfaces;
 using CaldeLor.Vdat.Base;
@@ -7,6 +9,15 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CaldeLor.Vdat.Tests;
+
+internal static class Kultur
+{
+    /// <summary>
+    /// Die Zahlen der Aufgaben sind mit Punkt als Dezimaltrenner ein- und ausgegeben.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void Init() => CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+}
 
 /// <summary>
 /// Beantwortet die Eingaben der Reihe nach wie ein Benutzer an der Konsole: null übernimmt den
