@@ -107,6 +107,13 @@ public class RegelTests : VdatTestBasis
         Assert.Contains("12;1100.1;2000;", Datei(".csv"));
         Assert.Contains("N2;1;1;2", Datei(".csv"));
         Assert.Contains("12      1100.02      2000.02 mittel\n             12       1100.1         2000 neu\n             N2            1            1\n", Datei(".vdat").ReplaceLineEndings("\n"));
+
+        // Der Neustart rechnet mittel und neu aus der Schrittdatei gleich.
+        var csv = Datei(".csv");
+        Assert.True(Gui.OpenProject(Projektpfad()));
+        await Gui.NeuStartProjectAsync(false, false);
+        Gui.CloseProject();
+        Assert.Equal(csv, Datei(".csv"));
     }
 
     [Fact]
