@@ -249,7 +249,7 @@ public class JobTests : VdatTestBasis
         File.Delete(Projektpfad() + ".csv");
 
         // Wie VdatMain mit einem Projektpfad: öffnen, neu starten, schließen.
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         Gui.OpenProject(Projektpfad());
         await Gui.NeuStartProjectAsync(false, false);
         Gui.CloseProject();
@@ -268,7 +268,7 @@ public class HauptmenueJobTests : VdatTestBasis
         Gui.CloseProject();
         Gui.Quit();
 
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         Assert.Equal(Projektpfad(), Gui.LastProjectPath);
         Assert.True(Gui.OpenProject(Gui.LastProjectPath));
         Assert.Equal(2, Gui.CurrentProjekt.PunkteCount);
@@ -294,7 +294,7 @@ public class HauptmenueJobTests : VdatTestBasis
     public void EinstellungenAnzeigen()
     {
         File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "# Seitenlänge\n# im Protokoll\nLstZeilenProSeite = 60\n");
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         Gui.EinstellungenAnzeigen();
 
         Assert.Contains("# Seitenlänge\n# im Protokoll\nLstZeilenProSeite = 60\n\nUmgebungsvariablen:\nVDAT.cfg=\nVDAT.lic=", IO.Ausgabe.ToString().ReplaceLineEndings("\n"));
@@ -330,7 +330,7 @@ public class EinstellungenJobTests : VdatTestBasis
     public async Task Formel_SyntaxfehlerWirdGemeldet()
     {
         File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "D = 0.5 +* s\n");
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         await FestpunkteAsync();
         IO.Antworte("", "1", "", "12", "100", "Nein");
         await Gui.KleinpunktberechnungAsync();

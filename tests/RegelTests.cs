@@ -71,7 +71,7 @@ public class RegelTests : VdatTestBasis
         Assert.Contains("\n# Kopf\n\n" + schritte + "\n@Kleinpunktberechnung\n", gespeichert);
 
         // Wieder geladen ergeben sich dieselben Schritte.
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         Assert.True(Gui.OpenProject(Projektpfad()));
         await Gui.NeuStartProjectAsync(false, false);
         var lst = Datei(".lst");
@@ -120,7 +120,7 @@ public class RegelTests : VdatTestBasis
     public async Task Protokoll_SeitenUndKoordinatenverzeichnis()
     {
         File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "LstZeilenProSeite = 15\n");
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         await FestpunkteUndN1Async();
         IO.Antworte("");
         await Gui.KoordinatenverzeichnisAsync();

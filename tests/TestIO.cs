@@ -61,16 +61,21 @@ public abstract class VdatTestBasis : IDisposable
 {
     protected readonly string Wurzel = Directory.CreateTempSubdirectory("vdat").FullName;
     protected readonly TestIO IO = new();
-    protected GuiHelper Gui;
+    protected GuiHelper Gui = null!;
 
     protected VdatTestBasis()
     {
         Directory.CreateDirectory(Path.Combine(Wurzel, "VDAT"));
-        Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
+        ProgrammStart();
         // Formeln und die Fußzeile eines früheren Tests gelten hier nicht.
         RechnerFunktionen.CompilePreferencesAsync(Gui.PreferenceManager).Wait();
         DefaultAktion.Reset();
     }
+
+    /// <summary>
+    /// Ein neuer GuiHelper, wie VdatTGui ihn beim Programmstart anlegt.
+    /// </summary>
+    protected void ProgrammStart() => Gui = new GuiHelper(IO, Wurzel + Path.DirectorySeparatorChar);
 
     protected string Projektpfad(string name = "p") => Path.Combine(Wurzel, "VDAT", "Projekte", name);
 
