@@ -1,4 +1,3 @@
-using CaldeLor.Vdat.Base;
 using Xunit;
 
 namespace CaldeLor.Vdat.Tests;
