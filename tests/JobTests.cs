@@ -275,6 +275,34 @@ public class HauptmenueJobTests : VdatTestBasis
     }
 
     [Fact]
+    public async Task ProjektOeffnenSchliessen_Fehlerwege()
+    {
+        // Ohne offenes Projekt melden Schließen und Berechnungen das, statt abzubrechen.
+        Gui.CloseProject();
+        await Gui.KleinpunktberechnungAsync();
+        Gui.AnzeigeFreiePunkte();
+        Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(IO.Ausgabe.ToString(), "Kein Projekt geöffnet.").Count);
+
+        // Ein Projekt, das sich nicht öffnen lässt, bleibt nicht offen.
+        File.WriteAllText(Path.Combine(Wurzel, "datei"), "");
+        Assert.False(Gui.OpenProject(Path.Combine(Wurzel, "datei", "p")));
+        Assert.True(Gui.OpenProject(Projektpfad()));
+        Gui.CloseProject();
+
+        // Ein Projektname ohne Ordner liegt im Arbeitsverzeichnis.
+        var arbeitsverzeichnis = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Wurzel);
+        try
+        {
+            Assert.True(Gui.OpenProject("p"));
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(arbeitsverzeichnis);
+        }
+    }
+
+    [Fact]
     public async Task ProjektLoeschen()
     {
         await FestpunkteAsync("a");
@@ -323,6 +351,23 @@ public class EinstellungenJobTests : VdatTestBasis
         await Gui.KleinpunktberechnungAsync();
         Assert.Contains("D     0.16", Datei(".lst"));
         Assert.DoesNotContain("D =", File.ReadAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg")));
+    }
+
+    [Fact]
+    public async Task Formel_M0_UTMGiltNurFuerUTM()
+    {
+        // FQ lässt sich nicht übersetzen, so rechnet der Interpreter die Formeln.
+        File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "FQ = 0.06 +* S\nM0_UTM = 2\n");
+        ProgrammStart();
+        Directory.CreateDirectory(Path.Combine(Wurzel, "VDAT", "Projekte"));
+        File.WriteAllText(Projektpfad("u") + ".vdat", "@EingabeVonFestpunkten\n1 32501000 5000000\n12 32501100 5000000\n\n@Kleinpunktberechnung\n1\n12\n");
+        Assert.True(Gui.OpenProject(Projektpfad("u")));
+        await Gui.NeuStartProjectAsync(false, false);
+        Gui.CloseProject();
+        await FestpunkteUndN1Async();
+
+        Assert.Contains("M0=2, Koordinatensystem=UTM", Datei(".lst", "u"));
+        Assert.Contains("M0=1, Koordinatensystem=Unbekannt", Datei(".lst"));
     }
 
     [Fact]

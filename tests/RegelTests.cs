@@ -171,6 +171,18 @@ public class RegelTests : VdatTestBasis
     }
 
     [Fact]
+    public async Task Bogenschlag_AnlegemassMitMassstabsfaktor()
+    {
+        File.WriteAllText(Path.Combine(Wurzel, "VDAT", "VDAT.cfg"), "M0 = 2\n");
+        ProgrammStart();
+        await FestpunkteAsync();
+        IO.Antworte("", "1", "10", "12", null, "_b", "35.35534", "35.35534", "Ja", "");
+        await Gui.BogenschlagAsync();
+
+        Assert.Contains("_b     1050.000     1950.000", Datei(".lst"));
+    }
+
+    [Fact]
     public async Task Fehlerwege_ZuWenigIdentischePunkte()
     {
         await FestpunkteAsync();

@@ -108,6 +108,9 @@ internal class Aktionsfolge(Projekt projekt, string aktionsdateiname) {
 				foreach (string zeile in File.ReadLines(Aktionsdateiname, Encoding.UTF8)) {
 					if (string.IsNullOrEmpty(zeile)) {
 						break;
+					} else if (zeile.StartsWith("# Gespeichert am ")) {
+						// The old timestamp is left out, as a fresh one is written below.
+						continue;
 					} else if (zeile.StartsWith('#')) {
 						_ = saveComments.AppendLine(zeile);
 					} else {

@@ -185,6 +185,11 @@ namespace CaldeLor.Vdat.Base
             }
             catch (Exception ex)
             {
+                // A project that failed to open is not kept as the current one.
+                if (!rc)
+                {
+                    _CurrentProjekt = null;
+                }
                 HandleException(ex, "Fehler beim Öffnen des Projekts " + projektpath + " aufgetreten.");
             }
             return rc;
@@ -202,7 +207,7 @@ namespace CaldeLor.Vdat.Base
             }
             catch (Exception ex)
             {
-                HandleException(ex, "Fehler beim Schließen von " + CurrentProjekt.Projektpath + " aufgetreten.");
+                HandleException(ex, "Fehler beim Schließen von " + _CurrentProjekt?.Projektpath + " aufgetreten.");
             }
             finally
             {
@@ -484,7 +489,7 @@ namespace CaldeLor.Vdat.Base
                         // coordinate, then asks again. The loop ends only on one of the listed
                         // choices.
                         input = await ILibIO.InputAsync("andere PNr=(1), P mitteln=(2), P Neu=(3), P nicht speichern=(4), Differenz (Enter)");
-                        if(!String.IsNullOrEmpty(input) && "1234".Contains(input))
+                        if(input.Length == 1 && "1234".Contains(input))
                         {
                             break;
                         }
@@ -532,12 +537,29 @@ namespace CaldeLor.Vdat.Base
         }
 
         /// <summary>
+        /// The computations build their step from CurrentProjekt before their try, so a missing
+        /// project is reported here and the computation does not start.
+        /// </summary>
+        private bool IstProjektGeoeffnet()
+        {
+            if (_CurrentProjekt == null)
+            {
+                ILibIO.ShowMessage("Kein Projekt geöffnet.");
+            }
+            return _CurrentProjekt != null;
+        }
+
+        /// <summary>
         /// Every computation below follows the same pattern. Input is collected into aktion.Inhalt.
         /// On an error the user decides whether partial input is kept. finally writes the action
         /// only when Inhalt holds entries, and Done always runs.
         /// </summary>
         public async Task KleinpunktberechnungAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             KleinpunktberechnungAktion aktion = new(CurrentProjekt);
             try
             {
@@ -613,6 +635,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task FlaechenberechnungAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             FlaechenberechnungAktion aktion = new(CurrentProjekt);
             try
             {
@@ -699,6 +725,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task GeradenschnittAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             GeradenschnittAktion aktion = new(CurrentProjekt);
             try
             {
@@ -796,6 +826,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task UmformungAufMessungslinieAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             UmformungAufMessungslinieAktion aktion = new(CurrentProjekt);
             try
             {
@@ -856,6 +890,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task KoordinatentransformationAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             KoordinatentransformationAktion aktion = new(CurrentProjekt);
             try
             {
@@ -949,6 +987,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task PolaraufnahmeAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             PolaraufnahmeAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1029,6 +1071,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task PolarabsteckungAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             PolarabsteckungAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1097,6 +1143,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task BogenschlagAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             BogenschlagAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1174,6 +1224,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task SchnittKreisGeradeAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             SchnittKreisGeradeAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1254,6 +1308,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task PolygonzugAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             PolygonzugAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1332,6 +1390,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task FreieStationierungAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             FreieStationierungAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1442,6 +1504,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task RueckwaertsschnittAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             RueckwaertsschnittAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1512,6 +1578,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task VorwaertsschnittAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             VorwaertsschnittAktion aktion = new(CurrentProjekt);
             try
             {
@@ -1616,8 +1686,8 @@ namespace CaldeLor.Vdat.Base
                     {
                         CurrentProjekt.NeuStart();
                     }
+                    ILibIO.ShowMessage("Das Projekt " + CurrentProjekt.Projektname + " wurde neu gestartet.");
                 }
-                ILibIO.ShowMessage("Das Projekt " + CurrentProjekt.Projektname + " wurde neu gestartet.");
             }
             catch (Exception ex)
             {
@@ -1632,6 +1702,10 @@ namespace CaldeLor.Vdat.Base
 
         public void AnzeigeFreiePunkte()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             Projekt prj = CurrentProjekt;
             // A MaxPunktanzahl of 0 or less means the point count is unlimited.
             if (VdatProgInfos.MaxPunktanzahl > 0)
@@ -1722,6 +1796,10 @@ namespace CaldeLor.Vdat.Base
 
         public async Task LoeschenVonPunktenAsync()
         {
+            if (!IstProjektGeoeffnet())
+            {
+                return;
+            }
             LoeschenVonPunktenAktion aktion = new(CurrentProjekt);
             try
             {

@@ -20,8 +20,9 @@ public class KoordinatenverzeichnisAktion : DefaultAktion
             this.Init();
             Punktverwaltung punkte = this.Projekt.Punktverwaltung;
             // Rows per page are the page lines minus 3 heading lines, rounded down to whole tens:
-            // 60 lines give (60 - 3) / 10 * 10 = 50. Zero or negative means no page breaks.
-            int zeilenprosseite = this.Projekt.LstZeilenProSeite <= 0 ? int.MaxValue : (this.Projekt.LstZeilenProSeite - 3) / 10 * 10;
+            // 60 lines give (60 - 3) / 10 * 10 = 50. Fewer than 13 lines, zero or negative among
+            // them, leave no whole ten of rows and mean no page breaks.
+            int zeilenprosseite = this.Projekt.LstZeilenProSeite < 13 ? int.MaxValue : (this.Projekt.LstZeilenProSeite - 3) / 10 * 10;
             int irow = 0;
             bool NeueSeite = true;
             string lastNummerBez = string.Empty;

@@ -138,8 +138,8 @@ public class Projekt
   public void Open()
   {
     // A new directory has no files to load, and the counters keep their initial zeros, so the
-    // first Lst call writes a header.
-    if (!System.IO.Directory.Exists(Projektdir))
+    // first Lst call writes a header. An empty Projektdir is the existing working directory.
+    if (Projektdir != string.Empty && !System.IO.Directory.Exists(Projektdir))
     {
       System.IO.Directory.CreateDirectory(Projektdir);
     }

@@ -171,9 +171,10 @@ public class Punktverwaltung
                 if (spalten.Length >= 4 && int.TryParse(spalten[3], out var erstellungsnummer))
                 {
                   point.ErstellungsNummer = erstellungsnummer;
-                  MaxErstellungsNummer = Math.Max(MaxErstellungsNummer, erstellungsnummer);
                 }
                 AddPunkt(point);
+                // Raised only once the point is stored, so a point over the limit does not count.
+                MaxErstellungsNummer = Math.Max(MaxErstellungsNummer, point.ErstellungsNummer);
               }
               else
               {

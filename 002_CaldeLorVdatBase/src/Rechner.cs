@@ -685,7 +685,7 @@ internal class Rechner
         BSStreckeEN = sen;
         san *= M0(KoordA.Rechts);
         sen *= M0(KoordA.Rechts);
-        AccuracyValue sa, se, h, strecke = EndMassGem * M0(KoordA.Rechts) - AnlMass;
+        AccuracyValue sa, se, h, strecke = (EndMassGem - AnlMass) * M0(KoordA.Rechts);
         if (san < sen)
         {
             sa = (strecke * strecke + sen * sen - san * san) / (strecke * 2);
@@ -936,9 +936,10 @@ internal class Rechner
         }
         gradRtw31 = CorrectWinkel(gradRtw31);
         gradRtw21 = CorrectWinkel(gradRtw21);
-        // 100 and 300 are the quarter turns in gon, where the cotangent is zero.
-        AccuracyValue dq = gradRtw31 == 100 || gradRtw31 == 300 ? AccuracyValue.Null : sstr / AccuracyValue.Tan(GradToRad(gradRtw31));
-        AccuracyValue dq2 = gradRtw21 == 100 || gradRtw21 == 300 ? AccuracyValue.Null : sstr / AccuracyValue.Tan(GradToRad(gradRtw21));
+        // At a quarter and three quarter turns (100 and 300 in gon) the cotangent is zero.
+        AccuracyValue viertel = RadToGrad(AccuracyValue.PId2);
+        AccuracyValue dq = gradRtw31 == viertel || gradRtw31 == viertel * 3 ? AccuracyValue.Null : sstr / AccuracyValue.Tan(GradToRad(gradRtw31));
+        AccuracyValue dq2 = gradRtw21 == viertel || gradRtw21 == viertel * 3 ? AccuracyValue.Null : sstr / AccuracyValue.Tan(GradToRad(gradRtw21));
         AccuracyValue ax = RSAnschluesse[2].CoordinateA.Hoch - RSAnschluesse[1].CoordinateA.Hoch - ((RSAnschluesse[2].CoordinateA.Rechts - RSAnschluesse[1].CoordinateA.Rechts) * dq);
         AccuracyValue ay = (RSAnschluesse[2].CoordinateA.Rechts - RSAnschluesse[1].CoordinateA.Rechts) + ((RSAnschluesse[2].CoordinateA.Hoch - RSAnschluesse[1].CoordinateA.Hoch) * dq);
         AccuracyValue bx = RSAnschluesse[0].CoordinateA.Rechts - RSAnschluesse[1].CoordinateA.Rechts + ((RSAnschluesse[0].CoordinateA.Hoch - RSAnschluesse[1].CoordinateA.Hoch) * dq2);

@@ -109,10 +109,12 @@ namespace CaldeLor.Vdat.Base
 				if (!_FunctionInterpreters.ContainsKey("M0"))
 				{
 					M0Delegate = M0Default;
+					M0Func = "M0";
 				}
 				if (!_FunctionInterpreters.ContainsKey("RF"))
 				{
 					RFDelegate = RFDefault;
+					RFFunc = "RF";
 				}
 			}
 
@@ -381,6 +383,7 @@ namespace CaldeLor.Vdat.Base
 			}
 			catch (Exception ex)
 			{
+				_CompileStatus = CompileStatus.NotAvailNoNeedFailed;
 				_ILibIO?.ShowMessage("Fehler beim Übersetzen der Funktionen aufgetreten.", ex);
 			}
 		}

@@ -24,7 +24,7 @@ namespace CaldeLor.Vdat.TGui
                 // Restart mode: open, restart, close, with no menu shown.
                 VdatTGui vdatTGui = new VdatTGui();
                 vdatTGui.GuiHelper.OpenProject(args[0]);
-                vdatTGui.GuiHelper.NeuStartProjectAsync(false, false);
+                vdatTGui.GuiHelper.NeuStartProjectAsync(false, false).GetAwaiter().GetResult();
                 vdatTGui.GuiHelper.CloseProject();
 
                 return;

@@ -141,7 +141,9 @@ public sealed class VdatTGui : ILibIO
 
     public void Run()
     {
-        HauptMenueAsync();
+        // Blocks until the menu ends, so the program does not exit mid-operation and exceptions
+        // from the menu are not lost.
+        HauptMenueAsync().GetAwaiter().GetResult();
     }
 
     private async Task HauptMenueAsync()

@@ -105,6 +105,11 @@ public class PreferenceManager
                     {
                         break;
                     }
+                    // The old timestamp is left out, as a fresh one is written below.
+                    if (line.StartsWith("# Gespeichert am "))
+                    {
+                        continue;
+                    }
                     if (line.StartsWith('#'))
                     {
                         commentBuffer.AppendLine(line);
@@ -127,8 +132,7 @@ public class PreferenceManager
             }
             using (StreamWriter sw = File.CreateText(PreferenceFilename))
             {
-                // A fresh timestamp line is written on every save. Because the header is re-read
-                // on each save, older stamps accumulate in it.
+                // A fresh timestamp line is written on every save and replaces the old one.
                 sw.WriteLine($"# Gespeichert am {DateTime.Now}");
                 if (commentBuffer.Length > 0)
                 {

@@ -270,9 +270,8 @@ public struct AccuracyValue(double value, float accuracy = 0.0F) : IEquatable<Ac
     {
         if (obj is not AccuracyValue)
             return false;
-        // Through ==, NaN is never equal to itself here, whereas Equals(AccuracyValue) uses
-        // double.Equals and treats NaN as equal.
-        return this == (AccuracyValue)obj;
+        // Like Equals(AccuracyValue), so NaN is equal to itself here, unlike through ==.
+        return Equals((AccuracyValue)obj);
     }
     /// <summary>
     /// Returns this <see cref="AccuracyValue"/>&apos;s hashcode.
