@@ -172,9 +172,9 @@ public class Punktverwaltung
                 {
                   point.ErstellungsNummer = erstellungsnummer;
                 }
+                // AddPunkt raises MaxErstellungsNummer only once the point is stored, so a point
+                // over the limit does not count.
                 AddPunkt(point);
-                // Raised only once the point is stored, so a point over the limit does not count.
-                MaxErstellungsNummer = Math.Max(MaxErstellungsNummer, point.ErstellungsNummer);
               }
               else
               {
