@@ -4,7 +4,7 @@ using Xunit;
 namespace CaldeLor.Vdat.Tests;
 
 /// <summary>
-/// Formelinterpreter und Einstellungsdatei aus 001_CaldeLorLib.
+/// Formelinterpreter und Einstellungsdatei aus CaldeLorLib.
 /// </summary>
 public class LibTests
 {
