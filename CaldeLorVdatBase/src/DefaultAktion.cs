@@ -59,9 +59,9 @@ public class DefaultAktion
         // Asks for room for 5 lines, keeping the heading on the same page as the lines after it.
         Projekt.LstCheckSchusterjunge(5);
         Projekt.Lst(string.Empty);
-        // Pads the name with dots so "Nr." and the number end at column 93: 93 - Spb - 3 + 3 +
-        // Spb.
-        this.Projekt.Lst(this.Name.PadRight(93 - Spb - 3, '.') + "Nr." + this.Nummer.ToString().PadLeft(Spb));
+        // Pads the name with dots so "Nr." and the number end at the protocol's line length:
+        // LstMaxZeilenlaenge - Spb - 3 + 3 + Spb.
+        this.Projekt.Lst(this.Name.PadRight(Projekt.LstMaxZeilenlaenge - Spb - 3, '.') + "Nr." + this.Nummer.ToString().PadLeft(Spb));
         foreach (string s in this.Beschreibung.Split('\n', StringSplitOptions.RemoveEmptyEntries))
         {
             this.Projekt.Lst(s);
@@ -132,8 +132,7 @@ public class DefaultAktion
         return this.Projekt.Punktverwaltung.TryGetValue(p.Nummer, out foundPunkt);
     }
 
-    private static readonly string CurrentNamespace = new TypeToGetCurrentNamespace().GetType().Namespace;
-    private class TypeToGetCurrentNamespace { }
+    private static readonly string CurrentNamespace = typeof(DefaultAktion).Namespace;
 
     /// <summary>
     /// Any failure, including a type that is not found, yields a plain DefaultAktion carrying the
