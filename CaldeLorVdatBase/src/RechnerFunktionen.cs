@@ -425,9 +425,9 @@ namespace CaldeLor.Vdat.Base
 								var oldFunc = setFunc[i0..lines[i].IndexOf(';')];
 
 								var newSrc = value[..j];
-								var newFunc = oldFunc[0..0] + new string(oldFunc.Where(c => !char.IsWhiteSpace(c)).ToArray());
+								var newFunc = new string(oldFunc.Where(c => !char.IsWhiteSpace(c)).ToArray());
 
-								if (!(newSrc[0..0] + new string(newSrc.Where(c => !char.IsWhiteSpace(c)).ToArray())).Equals(newFunc))
+								if (!new string(newSrc.Where(c => !char.IsWhiteSpace(c)).ToArray()).Equals(newFunc))
 								{
 									var fi = new FunctionInterpreter(newSrc);
 									if (fi.Validate(out var info))
