@@ -787,11 +787,11 @@ namespace CaldeLor.Vdat.Base
                     if (pnerc)
                     {
                         Punkt neuPunkt = new Punkt(pnr, neupunkte[0]);
-                        var (dieErg, dieNeuPunkt2, dieOption) = await NeuerPunktAsync(aktion, neuPunkt);
-                        if (dieErg)
+                        var (erg, ergPunkt, ergOption) = await NeuerPunktAsync(aktion, neuPunkt);
+                        if (erg)
                         {
-                            aktion.AddInhalt(dieNeuPunkt2.Nummer, dieOption);
-                            aktion.SaveNeuPunkt(dieNeuPunkt2, dieOption);
+                            aktion.AddInhalt(ergPunkt.Nummer, ergOption);
+                            aktion.SaveNeuPunkt(ergPunkt, ergOption);
                         }
                     }
                 }
@@ -1034,12 +1034,12 @@ namespace CaldeLor.Vdat.Base
                             (AccuracyValue rtg, String inputRtg) = await InputAccuracyValueAsync("Richtung", "", true);
                             (sstr, inputSStr) = await InputAccuracyValueAsync("S-Str", "", true);
                             (zenit, inputZenit) = await InputAccuracyValueAsync("Zenit", "100");
-                            Punkt dieNeupunkt = new Punkt(pnr, aktion.BerechneNeuPunktKoordinate(rtg, sstr, zenit));
-                            (var speichern, dieNeupunkt, var option) = await NeuerPunktAsync(aktion, dieNeupunkt);
+                            Punkt neuPunkt = new Punkt(pnr, aktion.BerechneNeuPunktKoordinate(rtg, sstr, zenit));
+                            (var speichern, neuPunkt, var option) = await NeuerPunktAsync(aktion, neuPunkt);
                             if (speichern)
                             {
-                                aktion.AddInhalt(dieNeupunkt.Nummer, inputRtg, inputSStr, inputZenit, option);
-                                aktion.SaveNeuPunkt(dieNeupunkt, option);
+                                aktion.AddInhalt(neuPunkt.Nummer, inputRtg, inputSStr, inputZenit, option);
+                                aktion.SaveNeuPunkt(neuPunkt, option);
                             }
                         }
                     }
@@ -1184,11 +1184,11 @@ namespace CaldeLor.Vdat.Base
                         if (neupunkte.Count > 0)
                         {
                             Punkt neuPunkt = new Punkt(pnr, neupunkte[0]);
-                            var (dieErg, dieNeuPunkt2, dieOption) = await NeuerPunktAsync(aktion, neuPunkt);
-                            if (dieErg)
+                            var (erg, ergPunkt, ergOption) = await NeuerPunktAsync(aktion, neuPunkt);
+                            if (erg)
                             {
-                                aktion.AddInhalt(dieNeuPunkt2.Nummer, inputSAN, inputSEN, links, dieOption);
-                                aktion.SaveNeuPunkt(dieNeuPunkt2, dieOption);
+                                aktion.AddInhalt(ergPunkt.Nummer, inputSAN, inputSEN, links, ergOption);
+                                aktion.SaveNeuPunkt(ergPunkt, ergOption);
                             }
                         }
                         else
@@ -1268,11 +1268,11 @@ namespace CaldeLor.Vdat.Base
                             // Each intersection gets its own number prompt. It is numbered 1, 2 in
                             // key order and labelled with its key value.
                             Punkt neuPunkt = new Punkt((await PunktnummereingabeAsync($"Neupunkt {++anzN} bei {nps.Key.ToString(CurrentProjekt.Koordinatengenauigkeit)}")).Item2, nps.Value);
-                            var (dieErg, dieNeuPunkt2, dieOption) = await NeuerPunktAsync(aktion, neuPunkt);
-                            if (dieErg)
+                            var (erg, ergPunkt, ergOption) = await NeuerPunktAsync(aktion, neuPunkt);
+                            if (erg)
                             {
-                                aktion.AddInhalt(dieNeuPunkt2.Nummer, dieOption);
-                                aktion.SaveNeuPunkt(dieNeuPunkt2, dieOption, anzN, nps.Key);
+                                aktion.AddInhalt(ergPunkt.Nummer, ergOption);
+                                aktion.SaveNeuPunkt(ergPunkt, ergOption, anzN, nps.Key);
                             }
                         }
                     }
@@ -1335,28 +1335,28 @@ namespace CaldeLor.Vdat.Base
                             {
                                 break;
                             }
-                            var dieNeupunkt = new Punkt(pnr);
+                            var neuPunkt = new Punkt(pnr);
                             (AccuracyValue brechungswinkel, String inputB) = await InputAccuracyValueAsync("Brechungswinkel");
                             (AccuracyValue hstr, String inputS) = await InputAccuracyValueAsync("Horizontalstrecke (Leere Eingabe bei Fernziel)");
                             // An empty distance means the input is the closing target. That point
                             // must already exist, and the traverse computation then ends the loop.
                             if (String.IsNullOrEmpty(inputS))
                             {
-                                if (!aktion.TryGetValue(dieNeupunkt, out dieNeupunkt))
+                                if (!aktion.TryGetValue(neuPunkt, out neuPunkt))
                                 {
                                     ILibIO.ShowMessage("Punkt " + pnr + " ist nicht vorhanden.");
                                     continue;
                                 }
-                                aktion.AddInhalt(dieNeupunkt.Nummer, inputB, null, BerechnungsAktion.Option.ohne);
-                                aktion.BerechnePolygonzug(dieNeupunkt, brechungswinkel);
+                                aktion.AddInhalt(neuPunkt.Nummer, inputB, null, BerechnungsAktion.Option.ohne);
+                                aktion.BerechnePolygonzug(neuPunkt, brechungswinkel);
                                 break;
                             }
                             // The coordinate is computed from the previous traverse point, the
                             // angle and the distance. It is only cached here.
-                            dieNeupunkt = new(pnr, aktion.BerechneNeuPunktKoordinate(brechungswinkel, hstr));
-                            (_, dieNeupunkt, var option) = await NeuerPunktAsync(aktion, dieNeupunkt);
-                            aktion.AddInhalt(dieNeupunkt.Nummer, inputB, inputS, option);
-                            aktion.CacheNeuPunktParameter(dieNeupunkt, option, brechungswinkel, hstr);
+                            neuPunkt = new(pnr, aktion.BerechneNeuPunktKoordinate(brechungswinkel, hstr));
+                            (_, neuPunkt, var option) = await NeuerPunktAsync(aktion, neuPunkt);
+                            aktion.AddInhalt(neuPunkt.Nummer, inputB, inputS, option);
+                            aktion.CacheNeuPunktParameter(neuPunkt, option, brechungswinkel, hstr);
                         }
                         // All cached traverse points are stored together after input ends,
                         // including when input ends without a closing target.
@@ -1438,11 +1438,11 @@ namespace CaldeLor.Vdat.Base
                 // The station coordinate comes from the parameters computed just before. An empty
                 // number is not intercepted here.
                 Punkt punktSTP = new Punkt(punktSTPnr, aktion.GetStandpunktKoordinate());
-                var (dieErg, dieNeuPunkt2, dieOption) = await NeuerPunktAsync(aktion, punktSTP);
-                if (dieErg)
+                var (erg, ergPunkt, ergOption) = await NeuerPunktAsync(aktion, punktSTP);
+                if (erg)
                 {
-                    aktion.AddInhalt(dieNeuPunkt2.Nummer, (string?)null, (string?)null, (string?)null, dieOption);
-                    aktion.SaveStandpunkt(dieNeuPunkt2, dieOption);
+                    aktion.AddInhalt(ergPunkt.Nummer, null, null, null, ergOption);
+                    aktion.SaveStandpunkt(ergPunkt, ergOption);
                 }
                 while (true)
                 {
@@ -1463,7 +1463,7 @@ namespace CaldeLor.Vdat.Base
                             continue;
                         }
 
-                        aktion.AddInhalt(punktAbs.Nummer, (string?)null, (string?)null, (string?)null, BerechnungsAktion.Option.ohne);
+                        aktion.AddInhalt(punktAbs.Nummer, null, null, null, BerechnungsAktion.Option.ohne);
                         aktion.ProtokolliereAbsteckPunkt(punktAbs);
                         continue;
                     }
@@ -1540,11 +1540,11 @@ namespace CaldeLor.Vdat.Base
                 if (stpKoordinate.Count > 0)
                 {
                     Punkt punktSTP = new Punkt(pnr, stpKoordinate[0]);
-                    var dieErg0 = await NeuerPunktAsync(aktion, punktSTP);
-                    if (dieErg0.Item1)
+                    var (erg, ergPunkt, ergOption) = await NeuerPunktAsync(aktion, punktSTP);
+                    if (erg)
                     {
-                        aktion.AddInhalt(dieErg0.Item2.Nummer, null, dieErg0.Item3);
-                        aktion.SaveStandpunkt(dieErg0.Item2, dieErg0.Item3);
+                        aktion.AddInhalt(ergPunkt.Nummer, null, ergOption);
+                        aktion.SaveStandpunkt(ergPunkt, ergOption);
                     }
                 }
                 else
@@ -1603,10 +1603,10 @@ namespace CaldeLor.Vdat.Base
                             {
                                 aktion.Init();
                             }
-                            (AccuracyValue AnschlussrichtungBerechnet, String inputAnri) = await InputAccuracyValueAsync($"Anschlussrichtung ({anschCount + 1})", obligatory: true);
+                            (AccuracyValue anri, String inputAnri) = await InputAccuracyValueAsync($"Anschlussrichtung ({anschCount + 1})", obligatory: true);
                             aktion.AddInhalt(punktA.Nummer, null, null, BerechnungsAktion.Option.ohne);
                             aktion.AddInhalt(punktE.Nummer, inputAnri, null, BerechnungsAktion.Option.ohne);
-                            aktion.AddAnschlussPunkt(anschCount++, punktA, punktE, AnschlussrichtungBerechnet);
+                            aktion.AddAnschlussPunkt(anschCount++, punktA, punktE, anri);
                         }
                     }
                     if (!punkteEin.Eingegeben)
@@ -1628,11 +1628,11 @@ namespace CaldeLor.Vdat.Base
                     if (neupunkte.Count > 0)
                     {
                         Punkt punktNeuPunkt = new Punkt(pnr, neupunkte[0]);
-                        var (dieErg, dieNeuPunkt2, dieOption) = await NeuerPunktAsync(aktion, punktNeuPunkt);
-                        if (dieErg)
+                        var (erg, ergPunkt, ergOption) = await NeuerPunktAsync(aktion, punktNeuPunkt);
+                        if (erg)
                         {
-                            aktion.AddInhalt(dieNeuPunkt2.Nummer, inputRich1, inputRich2, dieOption);
-                            aktion.SaveNeuPunkt(dieNeuPunkt2, dieOption);
+                            aktion.AddInhalt(ergPunkt.Nummer, inputRich1, inputRich2, ergOption);
+                            aktion.SaveNeuPunkt(ergPunkt, ergOption);
                         }
                     }
                     else
