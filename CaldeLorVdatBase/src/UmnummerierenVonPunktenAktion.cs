@@ -56,7 +56,7 @@ public class UmnummerierenVonPunktenAktion : DefaultAktion
                     this.Projekt.Lst(s.TrimStart('#').Trim());
                     continue;
                 }
-                string[] args = s.Split(new char[2] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] args = s.Split([' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
                 // Additional fields after the second are ignored.
                 if (args.Length <= 1)
                 {

@@ -125,38 +125,30 @@ public class VorwaertsschnittAktion : BerechnungsAktion
                 switch (lineArt)
                 {
                     case LineArt.A:
-                        string[] args = s.Split(new char[2]
-                        {
-                            ' ',
-                            '\t'
-                        }, StringSplitOptions.RemoveEmptyEntries);
-                        if (args.Length == 0)
+                        string[] aPkt = s.Split([' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
+                        if (aPkt.Length == 0)
                         {
                             throw new MsgException("Erwarte A-Pkt");
                         }
-                        if (!this.Projekt.Punktverwaltung.TryGetValue(args[0], out refPunkt))
+                        if (!this.Projekt.Punktverwaltung.TryGetValue(aPkt[0], out refPunkt))
                         {
-                            throw new MsgException("Punkt " + args[0] + " ist nicht vorhanden.");
+                            throw new MsgException("Punkt " + aPkt[0] + " ist nicht vorhanden.");
                         }
                         // Moves from A to E; the enum order A, E, N is what makes ++ step
                         // correctly.
                         lineArt++;
                         break;
                     case LineArt.E:
-                        string[] args2 = s.Split(new char[2]
-                        {
-                            ' ',
-                            '\t'
-                        }, StringSplitOptions.RemoveEmptyEntries);
-                        if (args2.Length <= 1)
+                        string[] ePkt = s.Split([' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
+                        if (ePkt.Length <= 1)
                         {
                             throw new MsgException("Erwarte E-Pkt R.");
                         }
-                        if (!this.Projekt.Punktverwaltung.TryGetValue(args2[0], out var foundPunkt))
+                        if (!this.Projekt.Punktverwaltung.TryGetValue(ePkt[0], out var foundPunkt))
                         {
-                            throw new MsgException("Punkt " + args2[0] + " ist nicht vorhanden.");
+                            throw new MsgException("Punkt " + ePkt[0] + " ist nicht vorhanden.");
                         }
-                        var rtg = new AccuracyValue(args2[1]);
+                        var rtg = new AccuracyValue(ePkt[1]);
                         this.AddAnschlussPunkt(iAnschlusspunkt++, refPunkt, foundPunkt, rtg);
                         // After the first pair the next line is again a station (A); after the
                         // second the parameters are computed and only N lines follow.
@@ -171,37 +163,33 @@ public class VorwaertsschnittAktion : BerechnungsAktion
                         }
                         break;
                     case LineArt.N:
-                        string[] args3 = s.Split(new char[2]
-                        {
-                            ' ',
-                            '\t'
-                        }, StringSplitOptions.RemoveEmptyEntries);
-                        if (args3.Length <= 2)
+                        string[] nPkt = s.Split([' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
+                        if (nPkt.Length <= 2)
                         {
                             throw new MsgException("Erwarte N-Pkt R1 R2 [mittel/neu].");
                         }
-                        string pktNtxt = args3[0];
-                        AccuracyValue rtg2 = new AccuracyValue(args3[1]);
-                        AccuracyValue rtg3 = new AccuracyValue(args3[2]);
-                        Option oPktNKoor;
-                        if (args3.Length > 3)
+                        string nummer = nPkt[0];
+                        AccuracyValue rtg1 = new AccuracyValue(nPkt[1]);
+                        AccuracyValue rtg2 = new AccuracyValue(nPkt[2]);
+                        Option option;
+                        if (nPkt.Length > 3)
                         {
-                            oPktNKoor = GetOption(args3[3].ToLower());
+                            option = GetOption(nPkt[3].ToLower());
                         }
                         else
                         {
-                            oPktNKoor = Option.ohne;
+                            option = Option.ohne;
                         }
-                        List<Coordinate> neupunktkoordinamten = BerechneNeuPunktKoordinate(rtg2, rtg3);
+                        List<Coordinate> neupunkte = BerechneNeuPunktKoordinate(rtg1, rtg2);
                         // Only the first of the returned coordinates is stored; an empty list is
                         // reported and the step continues.
-                        if (neupunktkoordinamten.Count > 0)
+                        if (neupunkte.Count > 0)
                         {
-                            Punkt punktN = new Punkt(pktNtxt, neupunktkoordinamten[0]);
-                            SaveNeuPunkt(punktN, oPktNKoor);
+                            Punkt punktN = new Punkt(nummer, neupunkte[0]);
+                            SaveNeuPunkt(punktN, option);
                             continue;
                         }
-                        this.Projekt.Lst("Neupunkt " + pktNtxt + " konnte nicht berechnet werden.");
+                        this.Projekt.Lst("Neupunkt " + nummer + " konnte nicht berechnet werden.");
                         break;
                 }
             }
