@@ -167,18 +167,16 @@ public class FunctionInterpreter(string function)
 
         arg1 = 0;
 
-        if (_CurrentToken is int)
+        if (_CurrentToken is int intToken)
         {
-            var arg2 = (int)_CurrentToken;
-            zahl = arg2;
+            zahl = intToken;
             Form_scan();
             return;
         }
 
-        if (_CurrentToken is double)
+        if (_CurrentToken is double doubleToken)
         {
-            var arg3 = (double)_CurrentToken;
-            zahl = arg3;
+            zahl = doubleToken;
             Form_scan();
             return;
         }
@@ -189,17 +187,15 @@ public class FunctionInterpreter(string function)
         {
             if (Var_aus_tab(curr) is var curVar and not null)
             {
-                if (curVar is int)
+                if (curVar is int intVar)
                 {
-                    var arg2 = (int)curVar;
-                    zahl = arg2;
+                    zahl = intVar;
                     Form_scan();
                     return;
                 }
-                if (curVar is double)
+                if (curVar is double doubleVar)
                 {
-                    var arg3 = (double)curVar;
-                    zahl = arg3;
+                    zahl = doubleVar;
                     Form_scan();
                     return;
                 }
@@ -276,23 +272,23 @@ public class FunctionInterpreter(string function)
     public bool Validate(out string msg)
     {
         // Checks only that the total number of '(' equals the number of ')'; ")(" still passes.
-        var _KlammerZaehler = 0;
+        var klammerZaehler = 0;
 
         msg = string.Empty;
 
         foreach (var token in _Token)
         {
-            if (token is char)
+            if (token is char ch)
             {
-                switch ((char)token)
+                switch (ch)
                 {
-                    case '(': _KlammerZaehler++; break;
-                    case ')': _KlammerZaehler--; break;
+                    case '(': klammerZaehler++; break;
+                    case ')': klammerZaehler--; break;
                     default: break;
                 }
             }
         }
-        if (_KlammerZaehler != 0)
+        if (klammerZaehler != 0)
         {
             msg = "Klammern ungleich vorhanden.";
         }
