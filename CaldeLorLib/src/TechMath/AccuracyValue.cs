@@ -268,10 +268,10 @@ public struct AccuracyValue(double value, float accuracy = 0.0F) : IEquatable<Ac
     /// <returns><see langword="true"/> if the values are equal.</returns>
     public override bool Equals(object? obj)
     {
-        if (obj is not AccuracyValue)
+        if (obj is not AccuracyValue av)
             return false;
         // Like Equals(AccuracyValue), so NaN is equal to itself here, unlike through ==.
-        return Equals((AccuracyValue)obj);
+        return Equals(av);
     }
     /// <summary>
     /// Returns this <see cref="AccuracyValue"/>&apos;s hashcode.
