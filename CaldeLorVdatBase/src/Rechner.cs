@@ -417,10 +417,8 @@ internal class Rechner
         for (int idx = 0; idx <= 1; ++idx)
         {
             AccuracyValue angle = GradToRad(GSGeraden[idx].Richtungswinkel + GSGeraden[idx].Drehwinkel);
-            Coordinate cd;
-            if (GSGeraden[idx].CoordinateD is Coordinate valueD)
+            if (GSGeraden[idx].CoordinateD is Coordinate cd)
             {
-                cd = valueD;
                 cr = cd.Rechts;
                 ch = cd.Hoch;
             }
@@ -431,9 +429,9 @@ internal class Rechner
             }
             // Each line is moved sideways by Abstand, reduced to the grid. It passes through D
             // when given, otherwise through E.
-            AccuracyValue m0 = GSGeraden[idx].Abstand * M0(KoordA.Rechts);
-            GSGeraden[idx].Pr = cr + (m0 * AccuracyValue.Cos(angle));
-            GSGeraden[idx].Ph = ch - (m0 * AccuracyValue.Sin(angle));
+            AccuracyValue abstand = GSGeraden[idx].Abstand * M0(KoordA.Rechts);
+            GSGeraden[idx].Pr = cr + (abstand * AccuracyValue.Cos(angle));
+            GSGeraden[idx].Ph = ch - (abstand * AccuracyValue.Sin(angle));
             (GSGeraden[idx].Pdh, GSGeraden[idx].Pdr) = AccuracyValue.PnachR(sstr, angle);
         }
         // A zero denominator means the two directions are parallel. The list then stays empty and
@@ -813,12 +811,10 @@ internal class Rechner
         StrRtwAE();
 
         // Probe D vom letzten Punkt
-        AccuracyValue inv = _Richtungswinkel;
-        AccuracyValue inv2 = inv;
         AccuracyValue w = RadToGrad(AccuracyValue.PI);
         // The closing angle counts as one more angle, hence ++PZn. The misclosure is the final
         // bearing plus n half turns, minus the start bearing and all angles.
-        PZWinkelabschlussfehler = CorrectWinkel(inv2 + (w * ++PZn) - PZx - PZr);
+        PZWinkelabschlussfehler = CorrectWinkel(_Richtungswinkel + (w * ++PZn) - PZx - PZr);
         PZZulWinkelabschlussfehler = new(RechnerFunktionen.FW(PZs.Value, PZn), 0);
         AccuracyValue du = cE.Rechts - cA.Rechts - PZu;
         AccuracyValue dv = cE.Hoch - cA.Hoch - PZk;
