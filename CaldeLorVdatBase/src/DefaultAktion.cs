@@ -72,16 +72,16 @@ public class DefaultAktion
     {
         Rechner rechner = this.Projekt.Rechner;
         // Rounding to Wirkstellen keeps tiny changes in M0 from printing the footer again.
-        double num = Math.Round(rechner.M0Aktuell, rechner.Wirkstellen);
-        if (_M0Letztes != num || _KoordinatensystemLetztes != rechner.KoordinatensystemAktuell)
+        double m0 = Math.Round(rechner.M0Aktuell, rechner.Wirkstellen);
+        if (_M0Letztes != m0 || _KoordinatensystemLetztes != rechner.KoordinatensystemAktuell)
         {
             string m0_RFAktuell = rechner.M0_RFAktuell;
             if (!string.IsNullOrEmpty(m0_RFAktuell))
             {
                 m0_RFAktuell = "\n" + m0_RFAktuell;
             }
-            this.Projekt.Lst($"\nM0={num}, Koordinatensystem={rechner.KoordinatensystemAktuell}{m0_RFAktuell}");
-            _M0Letztes = num;
+            this.Projekt.Lst($"\nM0={m0}, Koordinatensystem={rechner.KoordinatensystemAktuell}{m0_RFAktuell}");
+            _M0Letztes = m0;
             _KoordinatensystemLetztes = rechner.KoordinatensystemAktuell;
         }
     }
@@ -100,21 +100,21 @@ public class DefaultAktion
 
     public virtual void Execute()
     {
-        int num = 0;
+        int zeile = 0;
         try
         {
             Init();
             this.Projekt.Lst("*** nicht implementiert ***");
             foreach (string s in this.Inhalt)
             {
-                num++;
+                zeile++;
                 this.Projekt.Lst(s);
             }
         }
         catch (Exception e)
         {
             this.Projekt.Lst(e.Message);
-            throw new MsgException($"Zeile {this.Zeile + num}: {e.Message}");
+            throw new MsgException($"Zeile {this.Zeile + zeile}: {e.Message}");
         }
         finally
         {

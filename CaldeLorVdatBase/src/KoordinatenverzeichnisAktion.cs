@@ -22,15 +22,15 @@ public class KoordinatenverzeichnisAktion : DefaultAktion
             // Rows per page are the page lines minus 3 heading lines, rounded down to whole tens:
             // 60 lines give (60 - 3) / 10 * 10 = 50. Fewer than 13 lines, zero or negative among
             // them, leave no whole ten of rows and mean no page breaks.
-            int zeilenprosseite = this.Projekt.LstZeilenProSeite < 13 ? int.MaxValue : (this.Projekt.LstZeilenProSeite - 3) / 10 * 10;
+            int zeilenProSeite = this.Projekt.LstZeilenProSeite < 13 ? int.MaxValue : (this.Projekt.LstZeilenProSeite - 3) / 10 * 10;
             int irow = 0;
-            bool NeueSeite = true;
+            bool neueSeite = true;
             string lastNummerBez = string.Empty;
             bool bez = false;
             string currNummerBez;
-            foreach (Punkt pi in punkte.EnumPunkte())
+            foreach (Punkt punkt in punkte.EnumPunkte())
             {
-                currNummerBez = pi.Nummerierungsbezirk;
+                currNummerBez = punkt.Nummerierungsbezirk;
                 // A point without a district does not end the current district; its heading stays
                 // as it was.
                 if (!string.IsNullOrEmpty(currNummerBez) && !lastNummerBez.Equals(currNummerBez))
@@ -40,9 +40,9 @@ public class KoordinatenverzeichnisAktion : DefaultAktion
                 }
                 // irow is only incremented when no heading is due, because of short-circuit
                 // evaluation, and it is reset after each heading.
-                if (NeueSeite || bez || ((++irow) % zeilenprosseite) == 0)
+                if (neueSeite || bez || ((++irow) % zeilenProSeite) == 0)
                 {
-                    if (!NeueSeite)
+                    if (!neueSeite)
                     {
                         this.Projekt.LstNeueSeite();
                     }
@@ -52,16 +52,16 @@ public class KoordinatenverzeichnisAktion : DefaultAktion
                         this.Projekt.Lst(("Nummerierungsbezirk: " + lastNummerBez).PadLeft(Punkt.BreitePunktnummer + 2 * Punkt.BreiteKoordinate + Spb + 3));
                         this.Projekt.Lst(string.Empty);
                     }
-                    bez = NeueSeite = false;
+                    bez = neueSeite = false;
                     this.Projekt.Lst($"{"Punktnummer".PadLeft(Punkt.BreitePunktnummer)} {"Rechts".PadLeft(Punkt.BreiteKoordinate)} {"Hoch".PadLeft(Punkt.BreiteKoordinate)} {"Nr.".PadLeft(Spb)}");
                     this.Projekt.Lst("".PadLeft(Punkt.BreitePunktnummer + 2 * Punkt.BreiteKoordinate + Spb + 3, '-'));
                     irow = 0;
                 }
-                this.Projekt.Lst($"{pi} {pi.ErstellungsNummer.ToString().PadLeft(Spb)}");
+                this.Projekt.Lst($"{punkt} {punkt.ErstellungsNummer.ToString().PadLeft(Spb)}");
             }
             // Ends the page after the list so the next step starts on a fresh page; with no points
             // nothing is added.
-            if (!NeueSeite)
+            if (!neueSeite)
             {
                 this.Projekt.LstNeueSeite();
             }
