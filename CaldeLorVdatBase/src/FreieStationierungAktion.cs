@@ -168,7 +168,7 @@ namespace CaldeLor.Vdat.Base
             int zeile = 0;
             LineArt lineArt = LineArt.A;
             // Default zenit used when none is given or a dummy value is entered.
-            var zenitstdabw = new AccuracyValue(100d, 0f);
+            var zenitdef = new AccuracyValue(100d, 0f);
 
             try
             {
@@ -200,8 +200,8 @@ namespace CaldeLor.Vdat.Base
                                         a.Length > 3 ?
                                             !IsDummyValue(a[3]) ? 
                                                 new AccuracyValue(a[3])
-                                                : zenitstdabw
-                                            : zenitstdabw;
+                                                : zenitdef
+                                            : zenitdef;
 
                                     AddAnschlussPunkt(punktA, rtg, sstr, zenit);
                                 }
@@ -267,7 +267,7 @@ namespace CaldeLor.Vdat.Base
                                     string neuPunktNr = ns[0];
                                     var rtg = new AccuracyValue(ns[1]);
                                     var sstr = new AccuracyValue(ns[2]);
-                                    var zenit = zenitstdabw;
+                                    var zenit = zenitdef;
 
 
                                     Option neuOption;
@@ -283,7 +283,7 @@ namespace CaldeLor.Vdat.Base
                                             zenit =
                                                 !IsDummyValue(ns[3]) ?
                                                     new AccuracyValue(ns[3])
-                                                    : zenitstdabw; 
+                                                    : zenitdef; 
 
 
                                             if (ns.Length > 4)

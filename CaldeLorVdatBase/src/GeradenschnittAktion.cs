@@ -117,7 +117,7 @@ public class GeradenschnittAktion : BerechnungsAktion
   {
     int zeile = 0;
     LineArt lineArt = LineArt.A;
-    int Gerade = 0;
+    int gerade = 0;
     Punkt punktA = InitPunkt;
     AccuracyValue anlegeMass = AccuracyValue.Null;
 
@@ -177,11 +177,11 @@ public class GeradenschnittAktion : BerechnungsAktion
             string[] dPkt = zeileninhalt.Split(new[] { ' ', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
             if (dPkt.Length < 3)
             {
-              SetGeradeDurchDrehAbstand(Gerade);
+              SetGeradeDurchDrehAbstand(gerade);
               // A line of fewer than three fields ends the D step without rotation or offset; this
               // same line is then reparsed as the A line of the second straight or as the S line,
               // so it is not consumed here.
-              if (Gerade++ == 0)
+              if (gerade++ == 0)
               {
                 lineArt = LineArt.A;
                 // Jumping straight to case A reuses the current line instead of reading the next
@@ -204,10 +204,10 @@ public class GeradenschnittAktion : BerechnungsAktion
             {
               ProtokolliereDurchDrehAbstand(punktD, winkel, abstand);
             }
-            SetGeradeDurchDrehAbstand(Gerade, punktD, winkel, abstand);
+            SetGeradeDurchDrehAbstand(gerade, punktD, winkel, abstand);
             // The post-increment tests the old index: after straight 0 the next input is its
             // second A line, after straight 1 it is the new point line.
-            lineArt = Gerade++ == 0 ? LineArt.A : LineArt.S;
+            lineArt = gerade++ == 0 ? LineArt.A : LineArt.S;
             break;
           case LineArt.S:
             string[] sPkt = zeileninhalt.Split(new[] { ' ', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);

@@ -109,16 +109,16 @@ namespace CaldeLor.Vdat.Base
             var rechner = Projekt.Rechner;
             // Assumes at least one cached leg; with none, last is -1 and the index below throws.
             int last = NeupunktParameters.Count - 1;
-            var punktAF = NeupunktParameters[last].Punkt;
+            var punktEgem = NeupunktParameters[last].Punkt;
 
-            if (!TryGetValue(punktAF, out Punkt AF))
+            if (!TryGetValue(punktEgem, out Punkt punktE))
             {
                 throw new Exception("Punkt " + NeupunktParameters[last].Punkt.Nummer + " ist nicht vorhanden.");
             }
 
             // The last cached new point and its stored namesake give the closing far target, and
             // punktEF is the end point.
-            rechner.PZBerechnePolygonzug(punktAF.Koordinate, AF.Koordinate, punktEF.Koordinate, b);
+            rechner.PZBerechnePolygonzug(punktEgem.Koordinate, punktE.Koordinate, punktEF.Koordinate, b);
 
             foreach (var item in NeupunktParameters)
             {

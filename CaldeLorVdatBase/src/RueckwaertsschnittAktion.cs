@@ -129,12 +129,12 @@ namespace CaldeLor.Vdat.Base
                                     option = GetOption(s[1].ToLower());
                                 }
 
-                                var exec = BerechneStandpunktKoordinate();
+                                var stpKoordinate = BerechneStandpunktKoordinate();
                                 // An empty list means no station could be computed; this is logged
                                 // instead of thrown. Only the first of several solutions is used.
-                                if (exec.Count > 0)
+                                if (stpKoordinate.Count > 0)
                                 {
-                                    var execStandpunkt = new Punkt(pnr, exec[0]);
+                                    var execStandpunkt = new Punkt(pnr, stpKoordinate[0]);
                                     SaveStandpunkt(execStandpunkt, option);
                                 }
                                 else

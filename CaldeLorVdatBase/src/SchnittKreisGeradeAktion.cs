@@ -32,8 +32,7 @@ namespace CaldeLor.Vdat.Base
 
         public void AddInhalt(string nummer, Option option = Option.ohne)
         {
-            // The null-coalescing fallback never applies, since PadLeft returns a string.
-            string buf = nummer.PadLeft(Punkt.BreitePunktnummer) ?? "";
+            string buf = nummer.PadLeft(Punkt.BreitePunktnummer);
             if (option != Option.ohne) buf += $" {option}";
             Inhalt.AddLast(buf);
         }
