@@ -995,10 +995,10 @@ namespace CaldeLor.Vdat.Base
             try
             {
                 aktion.Beschreibung = await ILibIO.InputMLAsync("Beschreibung");
-                var punktAeingegeben0 = await PunkteingabeAsync(aktion, "Anfangspunkt");
-                if (punktAeingegeben0.Eingegeben)
+                var punktAeingegeben = await PunkteingabeAsync(aktion, "Anfangspunkt");
+                if (punktAeingegeben.Eingegeben)
                 {
-                    var punktA = punktAeingegeben0.Punkt;
+                    var punktA = punktAeingegeben.Punkt;
                     var punktEeingegeben = await PunkteingabeAsync(aktion, "Endpunkt");
                     if (punktEeingegeben.Eingegeben)
                     {
@@ -1232,10 +1232,10 @@ namespace CaldeLor.Vdat.Base
             try
             {
                 aktion.Beschreibung = await ILibIO.InputMLAsync("Beschreibung");
-                var punktAeingegeben0 = await PunkteingabeAsync(aktion, "Anfangspunkt");
-                if (punktAeingegeben0.Eingegeben)
+                var punktAeingegeben = await PunkteingabeAsync(aktion, "Anfangspunkt");
+                if (punktAeingegeben.Eingegeben)
                 {
-                    var punktA = punktAeingegeben0.Punkt;
+                    var punktA = punktAeingegeben.Punkt;
                     aktion.Init();
                     (AccuracyValue anlMass, String inputAnlMass) = await InputAccuracyValueAsync("Anlegemaß");
                     aktion.AddInhalt(punktA.Nummer, inputAnlMass);

@@ -121,8 +121,8 @@ public class Punktverwaltung
         foreach (Punkt p in Punkte)
         {
           // Zero or negative creation numbers are written as an empty column.
-          var ersterstpkt = p.ErstellungsNummer <= 0 ? string.Empty : $"{p.ErstellungsNummer}";
-          sw.WriteLine($"{p.Nummer};{p.Koordinate.Rechts};{p.Koordinate.Hoch};{ersterstpkt}");
+          var erstellungsnummer = p.ErstellungsNummer <= 0 ? string.Empty : $"{p.ErstellungsNummer}";
+          sw.WriteLine($"{p.Nummer};{p.Koordinate.Rechts};{p.Koordinate.Hoch};{erstellungsnummer}");
         }
         sw.Close();
       }
