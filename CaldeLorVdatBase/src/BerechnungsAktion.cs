@@ -61,23 +61,23 @@ public abstract class BerechnungsAktion(Projekt projekt) : DefaultAktion(projekt
 	protected string NeuPunkt(Punkt newPunkt, Option option = Option.ohne) {
 		// The old point is removed before the new one is added so the point store does not reject
 		// the number as a duplicate.
-		string UeberschreibePunkt(Punkt i, Punkt oldPunkt) {
+		string UeberschreibePunkt(Punkt punkt, Punkt oldPunkt) {
 			Projekt.Punktverwaltung.RemovePunkt(oldPunkt);
-			_ = Projekt.Punktverwaltung.AddPunkt(i);
-			return $"{i}" + $"\n\tüberschreibt {oldPunkt}";
+			_ = Projekt.Punktverwaltung.AddPunkt(punkt);
+			return $"{punkt}" + $"\n\tüberschreibt {oldPunkt}";
 		}
 
-		string MittelPunkt(Punkt o, Punkt oldPunkt) {
-			Coordinate koorddiff = oldPunkt.Koordinate - o.Koordinate;
+		string MittelPunkt(Punkt punkt, Punkt oldPunkt) {
+			Coordinate koorddiff = oldPunkt.Koordinate - punkt.Koordinate;
 			// Mean of both coordinates; koorddiff, old minus new, is logged to show how far the
 			// two determinations differ.
-			Coordinate korrdmittel = (oldPunkt.Koordinate + o.Koordinate) / new AccuracyValue(2, 0);
+			Coordinate koordmittel = (oldPunkt.Koordinate + punkt.Koordinate) / new AccuracyValue(2, 0);
 			// The averaged point keeps the number but gets no ErstellungsNummer, unlike a freshly
 			// added point.
-			Punkt mpunkt = new(o.Nummer, korrdmittel);
+			Punkt mpunkt = new(punkt.Nummer, koordmittel);
 			Projekt.Punktverwaltung.RemovePunkt(oldPunkt);
 			_ = Projekt.Punktverwaltung.AddPunkt(mpunkt);
-			return $"{mpunkt}" + $"\n\tMittel aus   {o}, Diff. {koorddiff.ToString(Punkt.Koordinatengenauigkeit, Punkt.BreiteKoordinate)}";
+			return $"{mpunkt}" + $"\n\tMittel aus   {punkt}, Diff. {koorddiff.ToString(Punkt.Koordinatengenauigkeit, Punkt.BreiteKoordinate)}";
 		}
 
 		string protokollzeile;
